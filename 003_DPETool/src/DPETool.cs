@@ -38,24 +38,29 @@ namespace DPE_Tool
         /// <param name="searchFreeSpace">If true, searches for free space instead of using the specified offset</param>
         public static bool Build(string workingDirectory, string romPath, int offset, bool searchFreeSpace = false)
         {
+            return Build("DPE", LogMessage, new Builder(workingDirectory), new Inserter(workingDirectory, offset, romPath), workingDirectory, offset, searchFreeSpace);
+        }
+
+        /// <summary>
+        /// The steps of a build, shared with CFRU_Tool.CFRUTool: name goes into the messages, and
+        /// logMessage is the log of this build, its builder and its inserter.
+        /// </summary>
+        public static bool Build(string name, Action<string> logMessage, Builder builder, Inserter inserter, string workingDirectory, int offset, bool searchFreeSpace)
+        {
             try
             {
                 // Returns before the linker script or ROM is touched.
                 if (!Directory.Exists(workingDirectory))
                 {
-                    LogMessage?.Invoke("Error: Working directory '" + workingDirectory + "' does not exist.");
+                    logMessage?.Invoke("Error: Working directory '" + workingDirectory + "' does not exist.");
                     return false;
                 }
 
-                // Create builder and inserter
-                var builder = new Builder(workingDirectory);
-                var inserter = new Inserter(workingDirectory, offset, romPath);
-                
                 // Set up logging
-                Builder.LogMessage = LogMessage;
+                Builder.LogMessage = logMessage;
                 // These are static fields, so every Builder and Inserter logs through the last
                 // callback assigned here.
-                Inserter.LogMessage = LogMessage;
+                Inserter.LogMessage = logMessage;
                 
                 // Calculate total steps
                 int buildSteps = builder.GetTotalSteps();
@@ -82,16 +87,16 @@ namespace DPE_Tool
                     // Find free space if requested
                     if (searchFreeSpace)
                     {
-                        LogMessage?.Invoke("Searching for free space...");
+                        logMessage?.Invoke("Searching for free space...");
                         offset = inserter.FindFreeSpace(327680, offset);
                         // A zero result means the search failed, so offset 0 can never be accepted
                         // from a free-space search.
                         if (offset == 0)
                         {
-                            LogMessage?.Invoke("Error: Could not find enough free space.");
+                            logMessage?.Invoke("Error: Could not find enough free space.");
                             return false;
                         }
-                        LogMessage?.Invoke($"Found free space at offset: 0x{offset:X8}");
+                        logMessage?.Invoke($"Found free space at offset: 0x{offset:X8}");
                     }
                     
                     // Update linker script with the correct offset
@@ -101,11 +106,11 @@ namespace DPE_Tool
                     buildCompletionEvent.Reset();
                     
                     // Build the assembly
-                    LogMessage?.Invoke("Building DPE...");
+                    logMessage?.Invoke($"Building {name}...");
                     builder.Build();
                     
                     // Add a small delay to ensure all parallel operations have completed
-                    LogMessage?.Invoke("Waiting for parallel build operations to complete...");
+                    logMessage?.Invoke("Waiting for parallel build operations to complete...");
                     Thread.Sleep(500);
                     
                     GC.WaitForPendingFinalizers();
@@ -115,7 +120,7 @@ namespace DPE_Tool
                     Thread.Sleep(500);
                     
                     // Insert the built file into ROM
-                    LogMessage?.Invoke("Inserting into ROM...");
+                    logMessage?.Invoke("Inserting into ROM...");
                     
                     // Calculate current progress based on completed steps
                     int progressBase = totalSteps > 0 ? (buildSteps * 1000) / totalSteps : 0;
@@ -124,7 +129,7 @@ namespace DPE_Tool
                     inserter.Insert(progressBase);
                     
                     // Wait a bit before signaling completion to ensure all I/O is finished
-                    LogMessage?.Invoke("Waiting for insert operations to complete...");
+                    logMessage?.Invoke("Waiting for insert operations to complete...");
                     Thread.Sleep(500);
                     
                     GC.WaitForPendingFinalizers();
@@ -132,7 +137,7 @@ namespace DPE_Tool
                     // Signal that build is complete
                     buildCompletionEvent.Set();
                     
-                    LogMessage?.Invoke("DPE build completed successfully!");
+                    logMessage?.Invoke($"{name} build completed successfully!");
                     return true;
                 }
                 finally
@@ -145,8 +150,8 @@ namespace DPE_Tool
             {
                 // Any failure returns false without setting the completion event, so waiters time
                 // out.
-                LogMessage?.Invoke("Error during DPE build: " + ex.Message);
-                LogMessage?.Invoke("Stack trace: " + ex.StackTrace);
+                logMessage?.Invoke($"Error during {name} build: " + ex.Message);
+                logMessage?.Invoke("Stack trace: " + ex.StackTrace);
                 return false;
             }
         }
