@@ -29,6 +29,8 @@ public class BuilderTests {
         Assert.StartsWith(".byte 0x00,", tm[7 + 2]);
         Assert.StartsWith(".byte 0x02,", File.ReadAllLines(Path.Combine(dpe, "assembly", "generated", "tutor_compatibility.s"))[7 + 25]);
 
+        Assert.Contains("0xC2, 0xBF, 0xC6, 0xC6, 0xC9, 0xFF", File.ReadAllText(Path.Combine(dpe, "strings", "text.s")));
+
         var symbols = Folders.Offsets(dpe);
         Assert.Equal(0x08000101, symbols["GameFunc"]);
         foreach (string name in new[] { "NewFunc", "Helper", "AsmTable", "gSong", "gText_Hello", "iconTiles", "iconPal", "gTMHMLearnsets" }) {

@@ -10,8 +10,10 @@ public class CfruToolTests {
         string dir = Folders.Temp();
         Folders.Write(dir, "src/cfru.c", "int CfruFunc(int a) { return a - 1; }\n");
         Folders.Write(dir, "assembly/cfru.s", ".align 2\n.global CfruData\nCfruData:\n.word 7\n");
-        // [TRAINER1_CLASS] is known to CFRU's string converter only.
-        Folders.Write(dir, "strings/cfru.string", "#org @gText_Cfru\n[TRAINER1_CLASS]\n");
+        // [TRAINER1_CLASS] is known to CFRU's string converter only; the include resolves against
+        // the folder.
+        Folders.Write(dir, "include/cfru.h", "#define CFRU_NAMES\n");
+        Folders.Write(dir, "strings/cfru.string", "#include \"include/cfru.h\"\n#org @gText_Cfru\n#ifdef CFRU_NAMES\n[TRAINER1_CLASS]\n#endif\n");
         Folders.Write(dir, "hooks", "CfruFunc 2000 0\n");
         return dir;
     }

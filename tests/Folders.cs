@@ -34,7 +34,9 @@ static class Folders {
         Write(dir, "BPRJ.ld", "GameFunc = 0x08000101;\n");
         Write(dir, "assembly/table.s", ".align 2\n.global AsmTable\nAsmTable:\n.word 0x12345678, 0\n");
         Write(dir, "audio/song.s", ".align 2\n.global gSong\ngSong:\n.byte 1, 2, 3, 4\n");
-        Write(dir, "strings/text.string", "#org @gText_Hello\nHELLO\n");
+        // The include resolves against the folder, whatever the current directory.
+        Write(dir, "include/strings.h", "#define SAY_HELLO\n");
+        Write(dir, "strings/text.string", "#include \"include/strings.h\"\n#org @gText_Hello\n#ifdef SAY_HELLO\nHELLO\n#endif\n");
         Write(dir, "src/tm_compatibility/1.txt", "TM01: Focus Punch\nBULBASAUR\nSPECIES_PIKACHU\n");
         Write(dir, "src/tutor_compatibility/2.txt", "PIKACHU\n");
         Directory.CreateDirectory(Path.Combine(dir, "graphics"));

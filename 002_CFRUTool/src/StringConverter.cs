@@ -417,10 +417,10 @@ namespace CFRU_Tool
 			{
 				try
 				{
-					// The path between the first pair of quotes is resolved against the process's
-					// current directory. Only column-0 "#define" lines are read, and the value is
-					// the third token, or true when none is given.
-					var filePath = line.Split('"')[1].Trim();
+					// The path between the first pair of quotes is resolved against workingDirectory.
+					// Only column-0 "#define" lines are read, and the value is the third token, or
+					// true when none is given.
+					var filePath = Path.Combine(workingDirectory, line.Split('"')[1].Trim());
 					if (File.Exists(filePath))
 					{
 						var defineFileLines = File.ReadAllLines(filePath);

@@ -500,9 +500,8 @@ namespace DPE_Tool
 			{
 				try
 				{
-					// A relative path resolves against the process's current directory, not
-					// workingDirectory.
-					string includeFile = line.Split('"')[1].Trim();
+					// A relative path resolves against workingDirectory.
+					string includeFile = Path.Combine(workingDirectory, line.Split('"')[1].Trim());
 					if (File.Exists(includeFile))
 					{
 						string[] includeLines = File.ReadAllLines(includeFile);
