@@ -6,15 +6,19 @@ using System.IO;
 
 /// <summary>Folders, ROMs and sources that the tests write.</summary>
 static class Folders {
+    // The ROMs are 32 MB each, so a run removes the folders of the run before it.
+    static readonly string Root = Path.Combine(Path.GetTempPath(), "cfru-builder-test");
+
     // The stand-ins of stubs/ go first on PATH, as the README's commands put them.
     static Folders() {
         string dir = AppDomain.CurrentDomain.BaseDirectory;
         while (!Directory.Exists(Path.Combine(dir, "stubs"))) dir = Path.GetDirectoryName(dir);
         Environment.SetEnvironmentVariable("PATH", Path.Combine(dir, "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        if (Directory.Exists(Root)) Directory.Delete(Root, true);
     }
 
     public static string Temp() {
-        string dir = Path.Combine(Path.GetTempPath(), "cfru-builder-test", Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(Root, Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         return dir;
     }
