@@ -81,7 +81,7 @@ namespace DPE_Tool
                 if (File.Exists(path))
                 {
                     LogMessage?.Invoke($"Applying {table}...");
-                    ApplyTable(rom, table, symbols);
+                    ApplyTable(rom, table, File.ReadAllLines(path), symbols);
                 }
                 nextStep();
             }
@@ -111,9 +111,8 @@ namespace DPE_Tool
             return symbols;
         }
 
-        private void ApplyTable(byte[] rom, string table, Dictionary<string, int> symbols)
+        private void ApplyTable(byte[] rom, string table, string[] lines, Dictionary<string, int> symbols)
         {
-            string[] lines = File.ReadAllLines(Path.Combine(workingDirectory, table));
             // repointall keeps the places it found in generatedrepoints and reads them from there
             // on the next build.
             string cachePath = Path.Combine(workingDirectory, "generatedrepoints");
