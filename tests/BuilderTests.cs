@@ -11,8 +11,7 @@ public class BuilderTests {
     [Fact]
     public void Dpe_build_from_the_window_compiles_every_kind_and_links_at_the_offset() {
         string dpe = Folders.Dpe();
-        string rom = Path.Combine(Folders.Temp(), "base.gba");
-        Folders.Rom(rom, 0x1000, 0);
+        string rom = Folders.BaseRom();
         Ui.Run(form => {
             Ui.Find<TextBox>(form, "txtRomPath").Text = rom;
             Ui.Find<TextBox>(form, "txtDpePath").Text = dpe;

@@ -22,8 +22,7 @@ public class CfruToolTests {
     public void Cfru_build_then_dpe_build_on_top_of_it() {
         string cfru = Cfru();
         string dpe = Folders.Dpe();
-        string rom = Path.Combine(Folders.Temp(), "base.gba");
-        Folders.Rom(rom, 0x1000, 0);
+        string rom = Folders.BaseRom();
         Ui.Run(form => {
             Ui.Find<TextBox>(form, "txtRomPath").Text = rom;
             Ui.Find<TextBox>(form, "txtCfruPath").Text = cfru;
@@ -74,8 +73,7 @@ public class CfruToolTests {
     [Fact]
     public void A_bad_offset_or_a_missing_rom_is_logged_and_nothing_is_copied() {
         string cfru = Cfru();
-        string rom = Path.Combine(Folders.Temp(), "base.gba");
-        Folders.Rom(rom, 0x1000, 0);
+        string rom = Folders.BaseRom();
         Ui.Run(form => {
             Ui.Find<TextBox>(form, "txtRomPath").Text = rom;
             Ui.Find<TextBox>(form, "txtCfruPath").Text = cfru;

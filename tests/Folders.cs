@@ -48,6 +48,13 @@ static class Folders {
         return dir;
     }
 
+    /// <summary>A base ROM of 4 KB of zeros, in a folder of its own.</summary>
+    public static string BaseRom() {
+        string rom = Path.Combine(Temp(), "base.gba");
+        Rom(rom, 0x1000, 0);
+        return rom;
+    }
+
     /// <summary>A ROM of size bytes of fill.</summary>
     public static byte[] Rom(string path, int size, byte fill) {
         byte[] rom = Enumerable.Repeat(fill, size).ToArray();
