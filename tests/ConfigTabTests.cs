@@ -94,11 +94,15 @@ public class ConfigTabTests {
             Box(form, "OLD_GEN_EXP").Checked = true;
             Box(form, "FAST_BATTLES").Checked = false;
             ((TextBox)Box(form, "MAX_LEVEL").Tag).Text = "250";
+            // The edits of a category that was left are saved with those on screen.
+            Select(form, "Overworld Options");
+            ((TextBox)Box(form, "BAG_SIZE").Tag).Text = "0x40";
             Ui.ClickAndWait(form, "btnSaveConfig", "config.hを保存しました。");
             Assert.Equal(Config
                 .Replace("//#define OLD_GEN_EXP", "#define OLD_GEN_EXP")
                 .Replace("#define MAX_LEVEL 100", "#define MAX_LEVEL 250")
-                .Replace("#define FAST_BATTLES", "//#define FAST_BATTLES"), File.ReadAllText(path));
+                .Replace("#define FAST_BATTLES", "//#define FAST_BATTLES")
+                .Replace("#define BAG_SIZE 0x20", "#define BAG_SIZE 0x40"), File.ReadAllText(path));
 
             File.WriteAllText(path, "/* Only */\n#define ONLY 1 //The one\n");
             Ui.Click(form, "btnLoadConfig");

@@ -548,8 +548,7 @@ namespace CFRU_Builder {
         /// </summary>
         private void BtnSaveConfig_Click(object sender, EventArgs e) {
             // The dictionaries hold only the entries of the category currently on screen.
-            // DisplayConfigItems clears them on every switch, so edits made under a category that
-            // has since been left are not in them.
+            // DisplayConfigItems writes the edits of a category into its entries before it leaves it.
             try {
                 // 表示中の項目のチェック状態を反映
                 foreach (var kvp in configCheckBoxes) {
@@ -694,8 +693,22 @@ namespace CFRU_Builder {
                     checkBox.CheckedChanged -= CheckBox_CheckedChanged_ForValue;
                 }
             }
-            // Controls.Clear removes the controls without disposing them.
+            // 表示中の項目の編集を、コントロールを破棄する前にエントリへ反映
+            foreach (var kvp in configCheckBoxes) {
+                kvp.Key.IsCommented = !kvp.Value.Checked;
+            }
+            foreach (var kvp in configTextBoxes) {
+                if (kvp.Key.IsValueType) {
+                    kvp.Key.Value = kvp.Value.Text;
+                }
+            }
+            // Controls.Clear removes the controls without disposing them, so they are disposed here.
+            Control[] removedControls = new Control[panelConfigItems.Controls.Count];
+            panelConfigItems.Controls.CopyTo(removedControls, 0);
             panelConfigItems.Controls.Clear();
+            foreach (Control control in removedControls) {
+                control.Dispose();
+            }
             configCheckBoxes.Clear();
             configTextBoxes.Clear();
 
