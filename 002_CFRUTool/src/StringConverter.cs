@@ -277,8 +277,8 @@ namespace CFRU_Tool
 				}
 			}
 			
-			// Every ".string" in the path is replaced, not only the extension.
-			File.WriteAllText(fileName.Replace(".string", ".s"), output.ToString());
+			// Only the extension is replaced, not a ".string" elsewhere in the path.
+			File.WriteAllText(Path.ChangeExtension(fileName, ".s"), output.ToString());
 		}
 		
 		private string ProcessString(string input, int lineNum, int maxLength, bool fillWithFF)
@@ -404,9 +404,10 @@ namespace CFRU_Tool
 				if (i < bytes.Count - 1)
 					output.Append(", ");
 			}
-			// The trailing separator lets the caller append the 0xFF terminator to the same .byte
-			// list.
-			output.Append(", ");
+			// The trailing separator after any byte lets the caller append the 0xFF terminator to
+			// the same .byte list.
+			if (bytes.Count > 0)
+				output.Append(", ");
 			
 			return output.ToString();
 		}
@@ -448,10 +449,14 @@ namespace CFRU_Tool
 							}
 						}
 					}
+					else
+					{
+						Console.WriteLine($"Error: include file '{filePath}' not found");
+					}
 				}
-				catch
+				catch (Exception ex)
 				{
-					// Ignore file inclusion errors
+					Console.WriteLine($"Error reading include '{line}': {ex.Message}");
 				}
 				return true;
 			}

@@ -49,6 +49,9 @@ namespace DPE_Tool
         {
             try
             {
+                // Reset the completion event, so that a build that fails at any step leaves it unset
+                buildCompletionEvent.Reset();
+
                 // Returns before the linker script or ROM is touched.
                 if (!Directory.Exists(workingDirectory))
                 {
@@ -101,9 +104,6 @@ namespace DPE_Tool
                     
                     // Update linker script with the correct offset
                     UpdateLinkerScript(workingDirectory, offset);
-                    
-                    // Reset the completion event
-                    buildCompletionEvent.Reset();
                     
                     // Build the assembly
                     logMessage?.Invoke($"Building {name}...");

@@ -278,14 +278,14 @@ namespace DPE_Tool
 
 					string processedString = ProcessString(line, lineNum, maxLength, fillWithFF);
 					output.Append(processedString);
-					// ProcessString always ends with ", ", so this terminator closes the list.
+					// ProcessString ends with ", " after any byte, so this terminator closes the list.
 					output.AppendLine("0xFF");
 					output.AppendLine();
 				}
 			}
 
-			// Every ".string" in the path is replaced. For example, "a.string" becomes "a.s".
-			File.WriteAllText(fileName.Replace(".string", ".s"), output.ToString());
+			// Only the extension is replaced. For example, "a.string" becomes "a.s".
+			File.WriteAllText(Path.ChangeExtension(fileName, ".s"), output.ToString());
 		}
 
 		/// <summary>
@@ -343,16 +343,16 @@ namespace DPE_Tool
 								outputLength++;
 							}
 						}
-						else if (braceContent.Length <= 2)
+						else if (braceContent.Length <= 2 && byte.TryParse(braceContent, System.Globalization.NumberStyles.AllowHexSpecifier, null, out byte hexByte))
 						{
 							// Direct hex input
 							if (!isFirstByte)
 							{
 								output.Append(", ");
 							}
-							// The text is copied into the literal as typed, so "[1F]" becomes
-							// 0x1F.
-							output.Append($"0x{braceContent}");
+							// One or two hex digits give that byte, so "[1F]" becomes 0x1F. Any
+							// other short text is an unknown name.
+							output.Append($"0x{hexByte:X2}");
 							isFirstByte = false;
 							outputLength++;
 						}
@@ -485,14 +485,17 @@ namespace DPE_Tool
 				}
 			}
 
-			// Leaves a trailing separator so the caller can append the terminator.
-			output.Append(", ");
+			// Leaves a trailing separator after any byte so the caller can append the terminator.
+			if (!isFirstByte)
+			{
+				output.Append(", ");
+			}
 			return output.ToString();
 		}
 
 		/// <summary>
-		/// Returns true for every "#include" line, even when the file is missing or unreadable, so
-		/// the line never reaches the output.
+		/// Returns true for every "#include" line, even when the file is missing or unreadable (which
+		/// is reported), so the line never reaches the output.
 		/// </summary>
 		private bool TryProcessFileInclusion(string line, Dictionary<string, object> definesDict)
 		{
@@ -536,10 +539,14 @@ namespace DPE_Tool
 							}
 						}
 					}
+					else
+					{
+						Console.WriteLine($"Error: The include file \"{includeFile}\" was not found!");
+					}
 				}
-				catch
+				catch (Exception ex)
 				{
-					// Ignore file reading errors
+					Console.WriteLine($"Error reading include \"{line}\": {ex.Message}");
 				}
 				return true;
 			}
