@@ -7,7 +7,7 @@ namespace CFRU_Tool
 {
 	public class StringConverter
 	{
-		private readonly string CharMap;
+		private readonly string charMapPath;
 		private readonly string workingDirectory;
 		private Dictionary<string, byte[]> charMapDict;
 		private Dictionary<string, byte[]> specialBuffers;
@@ -15,7 +15,7 @@ namespace CFRU_Tool
 		public StringConverter(string workingDir)
 		{
 			workingDirectory = workingDir;
-			CharMap = Path.Combine(workingDirectory, "charmap.tbl");
+			charMapPath = Path.Combine(workingDirectory, "charmap.tbl");
 			InitializeSpecialBuffers();
 			LoadCharMap();
 		}
@@ -94,13 +94,13 @@ namespace CFRU_Tool
 		private void LoadCharMap()
 		{
 			charMapDict = new Dictionary<string, byte[]>();
-			if (!File.Exists(CharMap))
+			if (!File.Exists(charMapPath))
 			{
 				CreateDefaultCharMap();
 				return;
 			}
 			
-			var lines = File.ReadAllLines(CharMap, Encoding.UTF8);
+			var lines = File.ReadAllLines(charMapPath, Encoding.UTF8);
 			foreach (var line in lines)
 			{
 				// Blank lines and lines starting with "/FF" are skipped.
@@ -176,12 +176,12 @@ namespace CFRU_Tool
 			
 			int maxLength = 0;
 			bool fillWithFF = false;
-			int sectionCount = 0;
+			int section = 0;
 			int currentLine = 0;
 			var definesDict = new Dictionary<string, object>();
 			var conditionals = new List<Tuple<string, bool>>();
 			string currentString = "";
-			var stringBuilder = new List<string>();
+			var stringLines = new List<string>();
 			
 			var lines = File.ReadAllLines(fileName, Encoding.UTF8);
 			foreach (var line in lines)
@@ -203,14 +203,14 @@ namespace CFRU_Tool
 					
 				// Section 0 reads header settings until the first "#ORG @name". From then on,
 				// every line is string data.
-				if (sectionCount == 0) // Getting constants
+				if (section == 0) // Getting constants
 				{
 					if (trimmed.ToUpper().StartsWith("#ORG @") && trimmed.Length > 6)
 					{
 						currentString = trimmed.Substring(6);
 						output.AppendLine(".global " + currentString);
 						output.AppendLine(currentString + ":");
-						sectionCount = 1;
+						section = 1;
 					}
 					else if (trimmed.Contains("MAX_LENGTH") && trimmed.Contains("="))
 					{
@@ -242,19 +242,19 @@ namespace CFRU_Tool
 						Console.WriteLine($"Warning! Error on line {currentLine} in file: '{fileName}'");
 					}
 				}
-				else if (sectionCount == 1) // Getting strings
+				else if (section == 1) // Getting strings
 				{
 					// Each collected line becomes its own 0xFF-terminated .byte entry under the
 					// preceding label. They are flushed before the next label is emitted.
 					if (trimmed.ToUpper().StartsWith("#ORG @") && trimmed.Length > 6)
 					{
-						foreach (var sLine in stringBuilder)
+						foreach (var sLine in stringLines)
 						{
 							output.Append(ProcessString(sLine, currentLine, maxLength, fillWithFF));
 							output.AppendLine("0xFF");
 							output.AppendLine();
 						}
-						stringBuilder.Clear();
+						stringLines.Clear();
 						currentString = trimmed.Substring(6);
 						output.AppendLine(".global " + currentString);
 						output.AppendLine(currentString + ":");
@@ -262,14 +262,14 @@ namespace CFRU_Tool
 					else
 					{
 						// The untrimmed line is kept, so leading spaces become bytes.
-						stringBuilder.Add(cleanLine);
+						stringLines.Add(cleanLine);
 					}
 				}
 			}
 			
-			if (stringBuilder.Count > 0)
+			if (stringLines.Count > 0)
 			{
-				foreach (var sLine in stringBuilder)
+				foreach (var sLine in stringLines)
 				{
 					output.Append(ProcessString(sLine, currentLine, maxLength, fillWithFF));
 					output.AppendLine("0xFF");
@@ -506,10 +506,10 @@ namespace CFRU_Tool
 			// Check if we should skip this line based on conditionals
 			foreach (var conditional in conditionals)
 			{
-				var inverted = conditional.Item2;
+				var isIfDef = conditional.Item2;
 				var conditionKey = conditional.Item1;
 				
-				if (inverted)
+				if (isIfDef)
 				{
 					if (definesDict.ContainsKey(conditionKey))
 						continue;

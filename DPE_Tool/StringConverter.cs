@@ -12,7 +12,7 @@ namespace DPE_Tool
 	/// </summary>
 	public class StringConverter
 	{
-		private readonly string CharMap;
+		private readonly string charMapPath;
 		private readonly string workingDirectory;
 		private Dictionary<string, byte[]> charMapDict;
 		private Dictionary<string, byte[]> specialBuffers;
@@ -20,7 +20,7 @@ namespace DPE_Tool
 		public StringConverter(string workingDir)
 		{
 			workingDirectory = workingDir;
-			CharMap = Path.Combine(workingDirectory, "charmap.tbl");
+			charMapPath = Path.Combine(workingDirectory, "charmap.tbl");
 			// The two tables are independent, so this order has no effect. A missing charmap.tbl
 			// in the working directory falls back to the built-in table.
 			InitializeSpecialBuffers();
@@ -106,13 +106,13 @@ namespace DPE_Tool
 		private void LoadCharMap()
 		{
 			charMapDict = new Dictionary<string, byte[]>();
-			if (!File.Exists(CharMap))
+			if (!File.Exists(charMapPath))
 			{
 				CreateDefaultCharMap();
 				return;
 			}
 
-			foreach (string line in File.ReadAllLines(CharMap, Encoding.UTF8))
+			foreach (string line in File.ReadAllLines(charMapPath, Encoding.UTF8))
 			{
 				// Blank lines and lines starting with "/FF" are not mappings.
 				if (string.IsNullOrWhiteSpace(line) || line.StartsWith("/FF"))
