@@ -44,16 +44,16 @@ namespace DPE_Tool
 		public void BuildTMData()
 		{
 			// 128 bits per species gives 16 bytes per row.
-			DataBuilder(TM_COMPATIBILITY, TM_HM_COUNT, TM_OUTPUT, "TMHM");
+			BuildData(TM_COMPATIBILITY, TM_HM_COUNT, TM_OUTPUT, "TMHM");
 		}
 
 		public void BuildTutorData()
 		{
 			// 152 bits per species gives 19 bytes per row.
-			DataBuilder(TUTOR_COMPATIBILITY, TUTOR_COUNT, TUTOR_OUTPUT, "Tutor");
+			BuildData(TUTOR_COMPATIBILITY, TUTOR_COUNT, TUTOR_OUTPUT, "Tutor");
 		}
 
-		private void DataBuilder(string directory, int numEntries, string outputFile, string dataType)
+		private void BuildData(string directory, int numEntries, string outputFile, string dataType)
 		{
 			if (!Directory.Exists(directory))
 			{
