@@ -268,14 +268,14 @@ namespace CFRU_Builder {
                     if (progressBar.Value < progress) {
                         // Clamped to the designer's Maximum of 1000, because assigning outside
                         // Minimum..Maximum throws. For example, 1200 is shown as 1000.
-                        progressBar.Value = Math.Min(1000, Math.Max(0, progress)); // minmax
+                        progressBar.Value = Math.Min(progressBar.Maximum, Math.Max(progressBar.Minimum, progress));
                     }
                 }));
                 return;
             }
 
             if (progressBar.Value < progress) {
-                progressBar.Value = Math.Min(1000, Math.Max(0, progress)); // minmax
+                progressBar.Value = Math.Min(progressBar.Maximum, Math.Max(progressBar.Minimum, progress));
             }
         }
 
@@ -418,7 +418,6 @@ namespace CFRU_Builder {
             }
 
             try {
-                string directoryPath = Path.GetDirectoryName(txtRomPath.Text);
                 // /select opens the containing folder with the ROM file highlighted.
                 System.Diagnostics.Process.Start("explorer.exe", $"/select,\"{txtRomPath.Text}\"");
             } catch (Exception ex) {
